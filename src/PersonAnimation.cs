@@ -1,0 +1,44 @@
+using UnityEngine;using System.Collections;public class PersonAnimation : MonoBehaviour {public  Vector3 carPosition;
+    private Animator animm;
+    public bool isCarReached=false;
+    // Use this for initialization
+    void Start () {animm = GetComponent<Animator> ();
+}
+	
+	// Update is called once per frame
+	void Update () {
+        personMoveTo ();
+	}
+    void personMoveTo()
+
+    {
+        if (isCarReached == true)
+
+        {transform.position = Vector3.MoveTowards (transform.position, new Vector3(carPosition.x, transform.position.y, carPosition.z), Time.deltaTime);
+Quaternion toRotation = Quaternion.LookRotation (carPosition - transform.position);
+float speed =1;
+float step = Mathf.Min(speed * Time.deltaTime, 1.0f);
+transform.rotation = Quaternion.Lerp (transform.rotation, toRotation, step);
+            animm.Play ("walk");
+        }
+    }
+    public void carReached(Vector3  car)
+
+    {
+        carPosition=car;isCarReached=true;
+        Invoke ("destroyMe", 5);
+    }
+    public void stopWalk()
+
+    {
+
+        
+    }
+    public void destroyMe()
+
+    {
+        Destroy (gameObject);
+        
+        
+    }
+    }
