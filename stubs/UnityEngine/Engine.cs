@@ -14,7 +14,7 @@ namespace UnityEngine
         static Action builder;
         static int frame;
 
-        public static float time => frame * Time.deltaTime;
+        static float time => frame * Time.deltaTime;
 
         // A new run of the game: nothing is kept from an earlier one, and no key is held.
         public static void Start(Action build)
