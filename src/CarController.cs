@@ -366,7 +366,7 @@ public class CarController : MonoBehaviour
         Text textTimer = timerText.GetComponent<Text>();
         textTimer.text = "时间 " + minutes.ToString() + ":" + seconds.ToString();
 
-        if (timeCount <= 0)
+        if (timeCount <= 0 && isTimerRunning == true)
         {
             Free();
             gameOver(false);
@@ -497,18 +497,26 @@ public class CarController : MonoBehaviour
         if (isDoorClosed == true)
         {
             isDoorClosed = false;
-            float openDoor = Mathf.Lerp(door1L.transform.position.z, (door1L.transform.position.z + 2f), 10f * Time.deltaTime);
-            float openDoor1 = Mathf.Lerp(door2L.transform.position.z, (door2L.transform.position.z - 2f), 10f * Time.deltaTime);
+            float openDoor = door1L.transform.position.z + 2f;
+            float openDoor1 = door2L.transform.position.z - 2f;
             door1L.transform.position = new Vector3(door1L.transform.position.x, door1L.transform.position.y, openDoor);
             door2L.transform.position = new Vector3(door2L.transform.position.x, door2L.transform.position.y, openDoor1);
+            float openDoor2 = door1R.transform.position.z + 2f;
+            float openDoor3 = door2R.transform.position.z - 2f;
+            door1R.transform.position = new Vector3(door1R.transform.position.x, door1R.transform.position.y, openDoor2);
+            door2R.transform.position = new Vector3(door2R.transform.position.x, door2R.transform.position.y, openDoor3);
         }
         else
         {
             isDoorClosed = true;
-            float openDoor = Mathf.Lerp(door1L.transform.position.z, (door1L.transform.position.z - 2f), 10f * Time.deltaTime);
-            float openDoor1 = Mathf.Lerp(door2L.transform.position.z, (door2L.transform.position.z + 2f), 10f * Time.deltaTime);
+            float openDoor = door1L.transform.position.z - 2f;
+            float openDoor1 = door2L.transform.position.z + 2f;
             door1L.transform.position = new Vector3(door1L.transform.position.x, door1L.transform.position.y, openDoor);
             door2L.transform.position = new Vector3(door2L.transform.position.x, door2L.transform.position.y, openDoor1);
+            float openDoor2 = door1R.transform.position.z - 2f;
+            float openDoor3 = door2R.transform.position.z + 2f;
+            door1R.transform.position = new Vector3(door1R.transform.position.x, door1R.transform.position.y, openDoor2);
+            door2R.transform.position = new Vector3(door2R.transform.position.x, door2R.transform.position.y, openDoor3);
         }
     }
 
@@ -568,9 +576,9 @@ public class CarController : MonoBehaviour
         if (win == true)
         {
             PlayerPrefs.SetInt("JinQian_int", 20);
-            PlayerPrefs.SetInt("levelsCompleted",stageNumber++);
+            PlayerPrefs.SetInt("levelsCompleted", Mathf.Max(PlayerPrefs.GetInt("levelsCompleted", 0), stageNumber++));
             textTimer.text = "完成关卡任务";
-            nextLevelButton.SetActive(true);
+            nextLevelButton.SetActive(stageNumber <= 10);
         }
         else
         {
@@ -961,7 +969,7 @@ public class CarController : MonoBehaviour
         textPickPassengers.text = "上车乘客： " + totalPassengersPicked + "/" + stageNumber * 2;
         textDroppedPassengers.text = "下车乘客： " + totalPassengersDropped + "/" + stageNumber * 2;
 
-		selectTrackWithNameString(stageNumber.ToString());
+		selectTrackWithNameString(Mathf.Min(stageNumber, 10).ToString());
     }
 
     public void loadNextLevel()

@@ -135,6 +135,12 @@ public class BusGameTests
         car.loadNextLevel();
         Assert.Equal(4, car.stageNumber);
         Assert.Equal(360, car.timeCount);
+        car.selectTrack(Level("10"));
+        car.gameOver(true);
+        Assert.False(car.nextLevelButton.activeSelf);
+        car.restartWithLevel();
+        Assert.Equal(10, car.stageNumber);
+        Assert.Equal(540, car.timeCount);
     }
 
     [Fact]
@@ -225,6 +231,7 @@ public class BusGameTests
         Engine.Run(1);
         Assert.Equal("任务失败", Text(car.gameOverText));
         Assert.Equal(new[] { "gameoverPanel" }, Shown());
+        Assert.Single(log.ToString().Split('\n'), line => line == "ad: showAd");
     }
 
     [Fact]
@@ -328,6 +335,9 @@ public class BusGameTests
         car.gameOver(false);
         Assert.Equal("任务失败", Text(car.gameOverText));
         Assert.False(car.nextLevelButton.activeSelf);
+        car.selectTrack(Level("1"));
+        car.gameOver(true);
+        Assert.Equal(3, PlayerPrefs.GetInt("levelsCompleted"));
     }
 
     [Fact]
@@ -382,9 +392,11 @@ public class BusGameTests
         Assert.True(car.busCamera1.activeSelf);
         float shut = car.door1L.transform.position.z;
         car.openCloseDoors();
-        Assert.True(car.door1L.transform.position.z > shut);
+        Assert.Equal(shut + 2, car.door1L.transform.position.z, 3);
+        Assert.Equal(shut + 2, car.door1R.transform.position.z, 3);
         car.openCloseDoors();
         Assert.Equal(shut, car.door1L.transform.position.z, 3);
+        Assert.Equal(shut, car.door1R.transform.position.z, 3);
         car.transform.rotation = Quaternion.Euler(0, 40, 25);
         car.resetBus();
         Assert.Equal(1, car.transform.up.y, 3);
