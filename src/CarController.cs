@@ -143,16 +143,16 @@ public class CarController : MonoBehaviour
 
     private Component adsManager;
     public GameObject adManagerObj;
-    private GameObject o;
+    private GameObject adManagerInstance;
     void Awake()
     {
         if (!ggFlag)
         {
-            o = Instantiate(adManagerObj) as GameObject;
+            adManagerInstance = Instantiate(adManagerObj) as GameObject;
             ggFlag = true;
 
-            o.name = "adsManager";
-            DontDestroyOnLoad(o.transform.gameObject);
+            adManagerInstance.name = "adsManager";
+            DontDestroyOnLoad(adManagerInstance.transform.gameObject);
         }
     }
 
@@ -211,16 +211,16 @@ public class CarController : MonoBehaviour
         WheelFriction(WheelRL, currentForwardFriction, currentSidewayFriction);
     }
 
-    void WheelFriction(WheelCollider w, float f, float f1)
+    void WheelFriction(WheelCollider wheel, float forwardStiffness, float sidewayStiffness)
     {
-        WheelFrictionCurve wheelFrictionCurve = w.forwardFriction;
-        wheelFrictionCurve.stiffness = f;
-        w.forwardFriction = wheelFrictionCurve;
+        WheelFrictionCurve forwardFrictionCurve = wheel.forwardFriction;
+        forwardFrictionCurve.stiffness = forwardStiffness;
+        wheel.forwardFriction = forwardFrictionCurve;
 
 
-        WheelFrictionCurve wheelFrictionCurve1 = w.sidewaysFriction;
-        wheelFrictionCurve1.stiffness = f1;
-        w.sidewaysFriction = wheelFrictionCurve1;
+        WheelFrictionCurve sidewaysFrictionCurve = wheel.sidewaysFriction;
+        sidewaysFrictionCurve.stiffness = sidewayStiffness;
+        wheel.sidewaysFriction = sidewaysFrictionCurve;
     }
 
 
@@ -572,17 +572,17 @@ public class CarController : MonoBehaviour
         pauseTime();
         Free();
         adsManager.SendMessage("showAd");
-        Text textTimer = gameOverText.GetComponent<Text>();
+        Text textGameOver = gameOverText.GetComponent<Text>();
         if (win == true)
         {
             PlayerPrefs.SetInt("JinQian_int", 20);
             PlayerPrefs.SetInt("levelsCompleted", Mathf.Max(PlayerPrefs.GetInt("levelsCompleted", 0), stageNumber++));
-            textTimer.text = "完成关卡任务";
+            textGameOver.text = "完成关卡任务";
             nextLevelButton.SetActive(stageNumber <= 10);
         }
         else
         {
-            textTimer.text = "任务失败";
+            textGameOver.text = "任务失败";
             nextLevelButton.SetActive(false);
         }
         gamePanel.SetActive(false);
@@ -623,9 +623,9 @@ public class CarController : MonoBehaviour
         isGamePaused = true;
     }
 
-    public void JianShi(int i)
+    public void JianShi(int seconds)
     {
-        timeCount =timeCount + i;
+        timeCount =timeCount + seconds;
     }
 
     public void selectTrack(Button btn)
@@ -846,18 +846,18 @@ public class CarController : MonoBehaviour
         {
             isPick = true;
 
-            int randomIntToSit = Mathf.RoundToInt(UnityEngine.Random.Range(2, 5));
+            int passengersDropped = Mathf.RoundToInt(UnityEngine.Random.Range(2, 5));
 
-            totalPassengersDropped = totalPassengersDropped + randomIntToSit;
+            totalPassengersDropped = totalPassengersDropped + passengersDropped;
 
-            for (float i = 0; i < randomIntToSit; i++)
+            for (float i = 0; i < passengersDropped; i++)
             {
-                int randomInt = Mathf.RoundToInt(UnityEngine.Random.Range(1, 4));
-                if (randomInt == 1)
+                int personType = Mathf.RoundToInt(UnityEngine.Random.Range(1, 4));
+                if (personType == 1)
                 {
                     passenger = Instantiate(boy, new Vector3(transform.position.x + 0.5f, transform.position.y, transform.position.z + 0.5f), Quaternion.identity) as GameObject;
                 }
-                else if (randomInt == 2)
+                else if (personType == 2)
                 {
                     passenger = Instantiate(girl, new Vector3(transform.position.x + 0.5f, transform.position.y, transform.position.z + 0.5f), Quaternion.identity) as GameObject;
                 }
@@ -884,20 +884,20 @@ public class CarController : MonoBehaviour
         {
             isPick = false;
 
-            int randomInt = Mathf.RoundToInt(UnityEngine.Random.Range(2, 5));
+            int passengersPicked = Mathf.RoundToInt(UnityEngine.Random.Range(2, 5));
 
-            totalPassengersPicked = totalPassengersPicked + randomInt;
+            totalPassengersPicked = totalPassengersPicked + passengersPicked;
 
-            for (int i = 0; i < randomInt; i++)
+            for (int i = 0; i < passengersPicked; i++)
             {
                 if (stand == busStand1)
                 {
-                    int randomInt1 = Mathf.RoundToInt(UnityEngine.Random.Range(1, 4));
-                    if (randomInt1 == 1)
+                    int personType = Mathf.RoundToInt(UnityEngine.Random.Range(1, 4));
+                    if (personType == 1)
                     {
                         passenger = Instantiate(boy, new Vector3(busStandPlatform1.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform1.transform.position.y, busStandPlatform1.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity) as GameObject;
                     }
-                    else if (randomInt1 == 2)
+                    else if (personType == 2)
                     {
                         passenger = Instantiate(girl, new Vector3(busStandPlatform1.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform1.transform.position.y, busStandPlatform1.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity) as GameObject;
                     }
@@ -908,12 +908,12 @@ public class CarController : MonoBehaviour
                 }
                 else if (stand == busStand2)
                 {
-                    int randomInt1 = Mathf.RoundToInt(UnityEngine.Random.Range(1, 4));
-                    if (randomInt1 == 1)
+                    int personType = Mathf.RoundToInt(UnityEngine.Random.Range(1, 4));
+                    if (personType == 1)
                     {
                         passenger = Instantiate(boy, new Vector3(busStandPlatform2.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform2.transform.position.y, busStandPlatform2.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity) as GameObject;
                     }
-                    else if (randomInt1 == 2)
+                    else if (personType == 2)
                     {
                         passenger = Instantiate(girl, new Vector3(busStandPlatform2.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform2.transform.position.y, busStandPlatform2.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity) as GameObject;
                     }
@@ -924,12 +924,12 @@ public class CarController : MonoBehaviour
                 }
                 else if (stand == busStand3)
                 {
-                    int randomInt1 = Mathf.RoundToInt(UnityEngine.Random.Range(1, 4));
-                    if (randomInt1 == 1)
+                    int personType = Mathf.RoundToInt(UnityEngine.Random.Range(1, 4));
+                    if (personType == 1)
                     {
                         passenger = Instantiate(boy, new Vector3(busStandPlatform3.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform3.transform.position.y, busStandPlatform3.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity) as GameObject;
                     }
-                    else if (randomInt1 == 2)
+                    else if (personType == 2)
                     {
                         passenger = Instantiate(girl, new Vector3(busStandPlatform3.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform3.transform.position.y, busStandPlatform3.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity) as GameObject;
                     }

@@ -1,8 +1,8 @@
 using UnityEngine;using System.Collections;public class PersonAnimation : MonoBehaviour {public  Vector3 carPosition;
-    private Animator animm;
+    private Animator animator;
     public bool isCarReached=false;
     // Use this for initialization
-    void Start () {animm = GetComponent<Animator> ();
+    void Start () {animator = GetComponent<Animator> ();
 }
 	
 	// Update is called once per frame
@@ -19,7 +19,7 @@ Quaternion toRotation = Quaternion.LookRotation (carPosition - transform.positio
 float speed =1;
 float step = Mathf.Min(speed * Time.deltaTime, 1.0f);
 transform.rotation = Quaternion.Lerp (transform.rotation, toRotation, step);
-            animm.Play ("walk");
+            animator.Play ("walk");
         }
     }
     public void carReached(Vector3  car)
