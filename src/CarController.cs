@@ -148,11 +148,11 @@ public class CarController : MonoBehaviour
     {
         if (!ggFlag)
         {
-            adManagerInstance = Instantiate(adManagerObj) as GameObject;
+            adManagerInstance = Instantiate(adManagerObj);
             ggFlag = true;
 
             adManagerInstance.name = "adsManager";
-            DontDestroyOnLoad(adManagerInstance.transform.gameObject);
+            DontDestroyOnLoad(adManagerInstance);
         }
     }
 
@@ -463,7 +463,7 @@ public class CarController : MonoBehaviour
         {
             if (other.contacts.Length > 0)
             {
-                for (float i = 0; i < other.contacts.Length; i++)
+                for (int i = 0; i < other.contacts.Length; i++)
                 {
 
                 }
@@ -846,24 +846,24 @@ public class CarController : MonoBehaviour
         {
             isPick = true;
 
-            int passengersDropped = Mathf.RoundToInt(UnityEngine.Random.Range(2, 5));
+            int passengersDropped = UnityEngine.Random.Range(2, 5);
 
             totalPassengersDropped = totalPassengersDropped + passengersDropped;
 
-            for (float i = 0; i < passengersDropped; i++)
+            for (int i = 0; i < passengersDropped; i++)
             {
-                int personType = Mathf.RoundToInt(UnityEngine.Random.Range(1, 4));
+                int personType = UnityEngine.Random.Range(1, 4);
                 if (personType == 1)
                 {
-                    passenger = Instantiate(boy, new Vector3(transform.position.x + 0.5f, transform.position.y, transform.position.z + 0.5f), Quaternion.identity) as GameObject;
+                    passenger = Instantiate(boy, new Vector3(transform.position.x + 0.5f, transform.position.y, transform.position.z + 0.5f), Quaternion.identity);
                 }
                 else if (personType == 2)
                 {
-                    passenger = Instantiate(girl, new Vector3(transform.position.x + 0.5f, transform.position.y, transform.position.z + 0.5f), Quaternion.identity) as GameObject;
+                    passenger = Instantiate(girl, new Vector3(transform.position.x + 0.5f, transform.position.y, transform.position.z + 0.5f), Quaternion.identity);
                 }
                 else
                 {
-                    passenger = Instantiate(girl1, new Vector3(transform.position.x + 0.5f, transform.position.y, transform.position.z + 0.5f), Quaternion.identity) as GameObject;
+                    passenger = Instantiate(girl1, new Vector3(transform.position.x + 0.5f, transform.position.y, transform.position.z + 0.5f), Quaternion.identity);
                 }
                 
                 if (stand == busStand1)
@@ -884,7 +884,7 @@ public class CarController : MonoBehaviour
         {
             isPick = false;
 
-            int passengersPicked = Mathf.RoundToInt(UnityEngine.Random.Range(2, 5));
+            int passengersPicked = UnityEngine.Random.Range(2, 5);
 
             totalPassengersPicked = totalPassengersPicked + passengersPicked;
 
@@ -892,50 +892,50 @@ public class CarController : MonoBehaviour
             {
                 if (stand == busStand1)
                 {
-                    int personType = Mathf.RoundToInt(UnityEngine.Random.Range(1, 4));
+                    int personType = UnityEngine.Random.Range(1, 4);
                     if (personType == 1)
                     {
-                        passenger = Instantiate(boy, new Vector3(busStandPlatform1.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform1.transform.position.y, busStandPlatform1.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity) as GameObject;
+                        passenger = Instantiate(boy, new Vector3(busStandPlatform1.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform1.transform.position.y, busStandPlatform1.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity);
                     }
                     else if (personType == 2)
                     {
-                        passenger = Instantiate(girl, new Vector3(busStandPlatform1.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform1.transform.position.y, busStandPlatform1.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity) as GameObject;
+                        passenger = Instantiate(girl, new Vector3(busStandPlatform1.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform1.transform.position.y, busStandPlatform1.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity);
                     }
                     else
                     {
-                        passenger = Instantiate(girl1, new Vector3(busStandPlatform1.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform1.transform.position.y, busStandPlatform1.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity) as GameObject;
+                        passenger = Instantiate(girl1, new Vector3(busStandPlatform1.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform1.transform.position.y, busStandPlatform1.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity);
                     }
                 }
                 else if (stand == busStand2)
                 {
-                    int personType = Mathf.RoundToInt(UnityEngine.Random.Range(1, 4));
+                    int personType = UnityEngine.Random.Range(1, 4);
                     if (personType == 1)
                     {
-                        passenger = Instantiate(boy, new Vector3(busStandPlatform2.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform2.transform.position.y, busStandPlatform2.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity) as GameObject;
+                        passenger = Instantiate(boy, new Vector3(busStandPlatform2.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform2.transform.position.y, busStandPlatform2.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity);
                     }
                     else if (personType == 2)
                     {
-                        passenger = Instantiate(girl, new Vector3(busStandPlatform2.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform2.transform.position.y, busStandPlatform2.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity) as GameObject;
+                        passenger = Instantiate(girl, new Vector3(busStandPlatform2.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform2.transform.position.y, busStandPlatform2.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity);
                     }
                     else
                     {
-                        passenger = Instantiate(girl1, new Vector3(busStandPlatform2.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform2.transform.position.y, busStandPlatform2.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity) as GameObject;
+                        passenger = Instantiate(girl1, new Vector3(busStandPlatform2.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform2.transform.position.y, busStandPlatform2.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity);
                     }
                 }
                 else if (stand == busStand3)
                 {
-                    int personType = Mathf.RoundToInt(UnityEngine.Random.Range(1, 4));
+                    int personType = UnityEngine.Random.Range(1, 4);
                     if (personType == 1)
                     {
-                        passenger = Instantiate(boy, new Vector3(busStandPlatform3.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform3.transform.position.y, busStandPlatform3.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity) as GameObject;
+                        passenger = Instantiate(boy, new Vector3(busStandPlatform3.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform3.transform.position.y, busStandPlatform3.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity);
                     }
                     else if (personType == 2)
                     {
-                        passenger = Instantiate(girl, new Vector3(busStandPlatform3.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform3.transform.position.y, busStandPlatform3.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity) as GameObject;
+                        passenger = Instantiate(girl, new Vector3(busStandPlatform3.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform3.transform.position.y, busStandPlatform3.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity);
                     }
                     else
                     {
-                        passenger = Instantiate(girl1, new Vector3(busStandPlatform3.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform3.transform.position.y, busStandPlatform3.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity) as GameObject;
+                        passenger = Instantiate(girl1, new Vector3(busStandPlatform3.transform.position.x + UnityEngine.Random.Range(0f, 2f), busStandPlatform3.transform.position.y, busStandPlatform3.transform.position.z + UnityEngine.Random.Range(0f, 2f)), Quaternion.identity);
                     }
                 }
                 passenger.GetComponent<PersonAnimation>().carReached(new Vector3(transform.position.x + 0.5f, transform.position.y, transform.position.z + 0.5f));
