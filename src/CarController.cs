@@ -497,26 +497,18 @@ public class CarController : MonoBehaviour
         if (isDoorClosed == true)
         {
             isDoorClosed = false;
-            float openDoor = door1L.transform.position.z + 2f;
-            float openDoor1 = door2L.transform.position.z - 2f;
-            door1L.transform.position = new Vector3(door1L.transform.position.x, door1L.transform.position.y, openDoor);
-            door2L.transform.position = new Vector3(door2L.transform.position.x, door2L.transform.position.y, openDoor1);
-            float openDoor2 = door1R.transform.position.z + 2f;
-            float openDoor3 = door2R.transform.position.z - 2f;
-            door1R.transform.position = new Vector3(door1R.transform.position.x, door1R.transform.position.y, openDoor2);
-            door2R.transform.position = new Vector3(door2R.transform.position.x, door2R.transform.position.y, openDoor3);
+            door1L.transform.position = new Vector3(door1L.transform.position.x, door1L.transform.position.y, door1L.transform.position.z + 2f);
+            door2L.transform.position = new Vector3(door2L.transform.position.x, door2L.transform.position.y, door2L.transform.position.z - 2f);
+            door1R.transform.position = new Vector3(door1R.transform.position.x, door1R.transform.position.y, door1R.transform.position.z + 2f);
+            door2R.transform.position = new Vector3(door2R.transform.position.x, door2R.transform.position.y, door2R.transform.position.z - 2f);
         }
         else
         {
             isDoorClosed = true;
-            float openDoor = door1L.transform.position.z - 2f;
-            float openDoor1 = door2L.transform.position.z + 2f;
-            door1L.transform.position = new Vector3(door1L.transform.position.x, door1L.transform.position.y, openDoor);
-            door2L.transform.position = new Vector3(door2L.transform.position.x, door2L.transform.position.y, openDoor1);
-            float openDoor2 = door1R.transform.position.z - 2f;
-            float openDoor3 = door2R.transform.position.z + 2f;
-            door1R.transform.position = new Vector3(door1R.transform.position.x, door1R.transform.position.y, openDoor2);
-            door2R.transform.position = new Vector3(door2R.transform.position.x, door2R.transform.position.y, openDoor3);
+            door1L.transform.position = new Vector3(door1L.transform.position.x, door1L.transform.position.y, door1L.transform.position.z - 2f);
+            door2L.transform.position = new Vector3(door2L.transform.position.x, door2L.transform.position.y, door2L.transform.position.z + 2f);
+            door1R.transform.position = new Vector3(door1R.transform.position.x, door1R.transform.position.y, door1R.transform.position.z - 2f);
+            door2R.transform.position = new Vector3(door2R.transform.position.x, door2R.transform.position.y, door2R.transform.position.z + 2f);
         }
     }
 
