@@ -1,5 +1,5 @@
 // The bus scene, as the game's Unity scene holds it but without art: the objects and the inspector values that the
-// scripts read. The start, the stand-in's LoadLevel and the tests all build it from here.
+// scripts read. The host, the stand-in's LoadLevel and the tests all build it from here.
 using UnityEngine;
 using UnityEngine.UI;
 

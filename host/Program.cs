@@ -1,4 +1,4 @@
-// The start: does Unity's part for the bus scene. It loads the scene, then reads standard input, a command a line,
+// The host: does Unity's part for the bus scene. It loads the scene, then reads standard input, a command a line,
 // turns each into the click or key a player gives, runs the game loop and prints the screen as text.
 using System;
 using System.Globalization;

@@ -9,7 +9,7 @@ using Xunit;
 // The loop and the stand-ins are static: one test at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Each test starts the game anew on the scene the start builds, and plays it through the same calls.
+// Each test starts the game anew on the scene the host builds, and plays it through the same calls.
 public class BusGameTests
 {
     readonly StringWriter log = new StringWriter();

@@ -1,4 +1,4 @@
-// Stand-in for the Unity player and its runtime services. Engine loads the scene from the builder the start
+// Stand-in for the Unity player and its runtime services. Engine loads the scene from the builder the host
 // gives and runs its loop in fixed steps: Start, FixedUpdate, the physics step, Update, then the Invokes come due.
 using System;
 using System.Collections.Generic;
@@ -124,7 +124,7 @@ namespace UnityEngine
             return axes.TryGetValue(axisName, out float value) ? value : 0;
         }
 
-        // The start holds a key: the axis keeps this value until it is set again (0 lets go).
+        // The host holds a key: the axis keeps this value until it is set again (0 lets go).
         public static void SetAxis(string axisName, float value)
         {
             axes[axisName] = value;
