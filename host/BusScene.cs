@@ -52,7 +52,7 @@ public static class BusScene
         car.start_select_Panel = Make("start_select_Panel", car.startPanel);
         car.start_select_Panel.SetActive(false);
         GameObject[] locks = new GameObject[10];
-        for (int i = 0; i < 10; i++)
+        for (int i = 0; i < locks.Length; i++)
         {
             GameObject button = Make((i + 1).ToString(), car.start_select_Panel);
             button.AddComponent<Button>();
